@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.InteropServices;
+using Xunit;
+
+namespace KNmPadisBD.Tests
+{
+    /// <summary>
+    /// What KNmPadis does when the application server is restarted under the same port.
+    /// </summary>
+    public class ReconexionTests
+    {
+        private object owner = "";
+
+        [Fact]
+        public void ReconectaSoloDondeReintenta()
+        {
+            using Servidor servidor = new Servidor();
+            KNmPadis sql = servidor.Conectar(), lectura = servidor.Conectar(), updates = servidor.Conectar();
+            KNmPadis generic = servidor.Conectar(), execute = servidor.Conectar();
+            servidor.Reiniciar();
+
+            Assert.Equal(0, sql.EjecutarSQL(new object[] { "create table r11(a)" }, out _, out string error));
+            Assert.Equal("", error);
+            object delta = new object[] { new object[] { 4 } };
+            Assert.Equal(DBNull.Value, updates.AS_ApplyUpdates("r11", delta, 0, out int errores, ref owner));
+            object parametros = DBNull.Value;
+            Assert.Equal(new object[] { new object[] { 4L } }, lectura.AS_GetRecords("r11", -1, out _, 0, "", ref parametros, ref owner));
+
+            COMException ex = Assert.Throws<COMException>(() => generic.Generic(new object[] { 1 }, out _));
+            Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+            parametros = new object[] { 5 };
+            Assert.Throws<COMException>(() => execute.AS_Execute("r11", "insert into r11 values (?)", ref parametros, ref owner));
+        }
+
+        [Fact]
+        public void DisposeCierraOAbortaElCanal()
+        {
+            using Servidor servidor = new Servidor();
+            KNmPadis abierto = servidor.Conectar(), caido = servidor.Conectar();
+            abierto.Dispose();
+            Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => abierto.GenerarRMT(new object[] { 1 })).Message);
+
+            // The calls after the restart fail on the socket until the channel is faulted.
+            servidor.Reiniciar();
+            string texto = "";
+            for (int i = 0; !texto.Contains("CommunicationObjectFaultedException"); i++)
+            {
+                Assert.True(i < 10, texto);
+                texto = Assert.Throws<COMException>(() => caido.GenerarRMT(new object[] { 1 })).Message;
+            }
+            caido.Dispose();
+        }
+    }
+}
