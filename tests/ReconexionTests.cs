@@ -22,7 +22,7 @@ namespace KNmPadisBD.Tests
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "create table r11(a)" }, out _, out string error));
             Assert.Equal("", error);
             object delta = new object[] { new object[] { 4 } };
-            Assert.Equal(DBNull.Value, updates.AS_ApplyUpdates("r11", delta, 0, out int errores, ref owner));
+            Assert.Equal(DBNull.Value, updates.AS_ApplyUpdates("r11", delta, 0, out _, ref owner));
             object parametros = DBNull.Value;
             Assert.Equal(new object[] { new object[] { 4L } }, lectura.AS_GetRecords("r11", -1, out _, 0, "", ref parametros, ref owner));
 
