@@ -32,11 +32,11 @@ namespace KNmPadisBD.Tests
         {
             string bin = AppContext.BaseDirectory;
             string exe = Path.Combine(bin, "../../../../stubs/KNmPadisWCF/bin", new DirectoryInfo(bin).Parent.Name, "net48/KNmPadisWCF.exe");
+            // The server writes its first line once the host is open.
+            int inicio = Salida.Length;
             proceso = Process.Start(new ProcessStartInfo("mono", exe + " " + Puerto) { RedirectStandardOutput = true });
             proceso.OutputDataReceived += (s, e) => { lock (Salida) Salida.AppendLine(e.Data); };
             proceso.BeginOutputReadLine();
-            // The server writes its first line once the host is open.
-            int inicio = Salida.Length;
             for (int i = 0; Salida.Length == inicio; i++)
             {
                 Assert.True(i < 300, "the stand-in server did not start");
