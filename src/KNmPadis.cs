@@ -22,8 +22,8 @@ namespace KNmPadisBD
         void Set_Appserver(string valueA, string valueB);
 
         /// <summary>
-        /// Returns the server's result code and also caches the input, so later reconnects can log
-        /// in again with the same data.
+        /// Returns the server's result code, or 1 when the server cannot be reached, and also caches
+        /// the input, so later reconnects can log in again with the same data.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -91,8 +91,8 @@ namespace KNmPadisBD
         #region IAppServer Members
 
         /// <summary>
-        /// Applies a delta. On a dropped connection or timeout it reconnects and retries once. A
-        /// second failure inside the catch is not caught again and reaches COM as it is.
+        /// Applies a delta. Neither a dropped connection nor a timeout is retried here: the delta
+        /// might already have been applied on the server.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -114,23 +114,11 @@ namespace KNmPadisBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // The session may have expired on the server, so a new channel alone is not
-                // enough; InicializaServer also logs in again before the update is resent.
-                InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else
-                    return result;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return DBNull.Value;
-                else
-                    return result;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -366,13 +354,13 @@ namespace KNmPadisBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -564,21 +552,12 @@ namespace KNmPadisBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                InicializaServer();
-                object[] pArrayData1 = (object[])pDataIN;
-                object[] pdataOut1;
-                int pResult1 = com.EjecutarSQL(pArrayData1, out pdataOut1, out pStError);
-                pDataOUT = pdataOut1;
-                return pResult1;
+                // Not retried: the command might already have run on the server.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] pArrayData2 = (object[])pDataIN;
-                object[] pdataOut2;
-                int pResult2 = com.EjecutarSQL(pArrayData2, out pdataOut2, out pStError);
-                pDataOUT = pdataOut2;
-                return pResult2;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
