@@ -569,7 +569,8 @@ namespace KNmPadisBD
         #region IDisposable Members
 
         /// <summary>
-        /// Close on a faulted channel throws, so a faulted channel is aborted instead. Only the
+        /// Close on a faulted channel throws, so a faulted channel is aborted instead, and so is a
+        /// channel still Opened after a dropped connection, whose Close fails on the socket. Only the
         /// current channel is released; channels replaced earlier are not.
         /// </summary>
         public void Dispose()
@@ -582,7 +583,14 @@ namespace KNmPadisBD
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
             }
         }

@@ -44,12 +44,14 @@ namespace KNmPadisBD.Tests
         public void DisposeCierraOAbortaElCanal()
         {
             using Servidor servidor = new Servidor();
-            KNmPadis abierto = servidor.Conectar(), caido = servidor.Conectar();
+            KNmPadis abierto = servidor.Conectar(), caido = servidor.Conectar(), roto = servidor.Conectar();
             abierto.Dispose();
             Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => abierto.GenerarRMT(new object[] { 1 })).Message);
 
             // The calls after the restart fail on the socket until the channel is faulted.
             servidor.Reiniciar();
+            Assert.Throws<COMException>(() => roto.GenerarRMT(new object[] { 1 }));
+            roto.Dispose();
             string texto = "";
             for (int i = 0; !texto.Contains("CommunicationObjectFaultedException"); i++)
             {
