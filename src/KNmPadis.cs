@@ -19,7 +19,7 @@ namespace KNmPadisBD
         /// Must be called before any other member, because every method goes through the channel it
         /// creates. Its two values are kept so a reconnect can rebuild the same channel.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// Returns the server's result code, or 1 when the server cannot be reached, and also caches
@@ -63,8 +63,8 @@ namespace KNmPadisBD
         private object g_data_in; 
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Text shown to the user when a timeout or dropped connection is turned into a
@@ -81,7 +81,7 @@ namespace KNmPadisBD
 
             // A faulted WCF channel cannot be reused, so a new one is made before logging in
             // again.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                  throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -322,15 +322,15 @@ namespace KNmPadisBD
 
         #region IKNmPadis Members
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // Se guardan los datos para reiniciarlos en caso de necesitarse
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Each call makes a new channel. The old channel is not closed here, and it is also
             // not closed when InicializaServer replaces it.
-            com = new KactusDiscovery.ServiceWrapper<KNmPadisBD.ServiceReference.IKNmPadisWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmPadisBD.ServiceReference.IKNmPadisWCF>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
