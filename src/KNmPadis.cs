@@ -484,8 +484,7 @@ namespace KNmPadisBD
             try
             {
                 object[] pArrayData = (object[])pDataIN;
-                int pintResult = com.GenerarRMT(pArrayData);
-                return pintResult;
+                return com.GenerarRMT(pArrayData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
