@@ -89,54 +89,54 @@ namespace KNmPadisBD.Tests
         public void EjecutarSQLPorEmpresa()
         {
             padis.AsignaEmpresa(new object[] { "E1" });
-            Consultar("create table t7(a, b)");
-            Assert.Equal(0, padis.EjecutarSQL(new object[] { "insert into t7 values (?, ?)", 1, "x" }, out _, out _));
-            Assert.Equal(new object[] { new object[] { 1L, "x" } }, Consultar("select * from t7"));
+            Consultar("create table cargos(a, b)");
+            Assert.Equal(0, padis.EjecutarSQL(new object[] { "insert into cargos values (?, ?)", 1, "x" }, out _, out _));
+            Assert.Equal(new object[] { new object[] { 1L, "x" } }, Consultar("select * from cargos"));
 
             padis.AsignaEmpresa(new object[] { "E2" });
-            Assert.Equal(1, padis.EjecutarSQL(new object[] { "select * from t7" }, out object filas, out string error));
+            Assert.Equal(1, padis.EjecutarSQL(new object[] { "select * from cargos" }, out object filas, out string error));
             Assert.Empty((object[])filas);
-            Assert.Contains("no such table: t7", error);
+            Assert.Contains("no such table: cargos", error);
         }
 
         [Fact]
         public void LecturasMidas()
         {
-            Consultar("create table m8(a, b)");
-            Consultar("insert into m8 values (1, 'x'), (2, 'y')");
-            Assert.Contains("m8", (string)padis.AS_GetProviderNames());
-            Assert.Equal(new object[] { "a", "b" }, padis.AS_GetParams("m8", ref owner));
+            Consultar("create table lecturas(a, b)");
+            Consultar("insert into lecturas values (1, 'x'), (2, 'y')");
+            Assert.Contains("lecturas", (string)padis.AS_GetProviderNames());
+            Assert.Equal(new object[] { "a", "b" }, padis.AS_GetParams("lecturas", ref owner));
 
             object parametros = 1;
-            object filas = padis.AS_GetRecords("m8", -1, out int recs, 0, "select b from m8 where a > ?", ref parametros, ref owner);
+            object filas = padis.AS_GetRecords("lecturas", -1, out int recs, 0, "select b from lecturas where a > ?", ref parametros, ref owner);
             Assert.Equal(new object[] { new object[] { "y" } }, filas);
             Assert.Equal(1, recs);
             Assert.Equal("", parametros);
 
-            Assert.Equal(new object[] { 5 }, padis.AS_RowRequest("m8", new object[] { 5 }, 0, ref owner));
-            Assert.Equal(new object[] { "" }, padis.AS_DataRequest("m8", DBNull.Value));
+            Assert.Equal(new object[] { 5 }, padis.AS_RowRequest("lecturas", new object[] { 5 }, 0, ref owner));
+            Assert.Equal(new object[] { "" }, padis.AS_DataRequest("lecturas", DBNull.Value));
         }
 
         [Fact]
         public void ApplyUpdatesGuardaLasFilas()
         {
-            Consultar("create table u9(a, b)");
+            Consultar("create table cambios(a, b)");
             object delta = new object[] { new object[] { 1, "x" }, new object[] { 2, "y" } };
-            Assert.Equal(DBNull.Value, padis.AS_ApplyUpdates("u9", delta, 0, out int errores, ref owner));
+            Assert.Equal(DBNull.Value, padis.AS_ApplyUpdates("cambios", delta, 0, out int errores, ref owner));
             Assert.Equal(0, errores);
 
             object parametros = DBNull.Value;
-            object filas = padis.AS_GetRecords("u9", -1, out int recs, 0, null, ref parametros, ref owner);
+            object filas = padis.AS_GetRecords("cambios", -1, out int recs, 0, null, ref parametros, ref owner);
             Assert.Equal(new object[] { new object[] { 1L, "x" }, new object[] { 2L, "y" } }, filas);
         }
 
         [Fact]
         public void ExecuteCambiaLosDatos()
         {
-            Consultar("create table x10(a)");
+            Consultar("create table ordenes(a)");
             object parametros = new object[] { 5 };
-            padis.AS_Execute("x10", "insert into x10 values (?)", ref parametros, ref owner);
-            Assert.Equal(new object[] { new object[] { 5L } }, Consultar("select a from x10"));
+            padis.AS_Execute("ordenes", "insert into ordenes values (?)", ref parametros, ref owner);
+            Assert.Equal(new object[] { new object[] { 5L } }, Consultar("select a from ordenes"));
         }
 
         [Fact]

@@ -20,22 +20,22 @@ namespace KNmPadisBD.Tests
             servidor.Reiniciar();
 
             object parametros = DBNull.Value;
-            Assert.Equal(new object[] { new object[] { 4L } }, lectura.AS_GetRecords("r11", -1, out _, 0, "select 4", ref parametros, ref owner));
+            Assert.Equal(new object[] { new object[] { 4L } }, lectura.AS_GetRecords("reconexion", -1, out _, 0, "select 4", ref parametros, ref owner));
 
             COMException ex = Assert.Throws<COMException>(() => generic.Generic(new object[] { 1 }, out _));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
             // A write that might already have run on the server is not sent again.
-            ex = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "create table r11(a)" }, out _, out _));
+            ex = Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "create table reconexion(a)" }, out _, out _));
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
             object delta = new object[] { new object[] { 4 } };
-            Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("r11", delta, 0, out _, ref owner));
+            Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("reconexion", delta, 0, out _, ref owner));
             parametros = new object[] { 5 };
-            Assert.Throws<COMException>(() => execute.AS_Execute("r11", "insert into r11 values (?)", ref parametros, ref owner));
+            Assert.Throws<COMException>(() => execute.AS_Execute("reconexion", "insert into reconexion values (?)", ref parametros, ref owner));
 
             // With the server down, the failed login of the reconnect is reported.
             servidor.Dispose();
             parametros = DBNull.Value;
-            Exception caida = Record.Exception(() => lectura.AS_GetRecords("r11", -1, out _, 0, "select 4", ref parametros, ref owner));
+            Exception caida = Record.Exception(() => lectura.AS_GetRecords("reconexion", -1, out _, 0, "select 4", ref parametros, ref owner));
             servidor.Iniciar();
             Assert.IsType<COMException>(caida);
         }
